@@ -1,5 +1,4 @@
 using System;
-using Common.LoggerWrapper;
 
 namespace Common.LoggerWrapper.Example
 {

@@ -82,8 +82,7 @@ namespace Common.LoggerWrapper.Tests
             string[] lines = LogLines();
             int warn = Array.FindIndex(lines, l => l.EndsWith(" - warn " + marker));
             Assert.Equal("System.InvalidOperationException: first " + marker, lines[warn + 1]);
-            int error = Array.FindIndex(lines, l => l.EndsWith(" - Exception occurred:") && l.Contains("ERROR"));
-            Assert.True(error > warn);
+            int error = Array.FindIndex(lines, warn + 1, l => l.EndsWith(" - Exception occurred:") && l.Contains("ERROR"));
             Assert.Equal("System.ArgumentException: second " + marker, lines[error + 1]);
         }
 
