@@ -83,10 +83,9 @@ namespace Common.LoggerWrapper
             log4net.Config.XmlConfigurator.Configure(loggerConfigFile);
             logger = log4net.LogManager.GetLogger(typeof(Logger));
 
-            var debugMessage = "Starts logging: " + AppDomain.CurrentDomain.FriendlyName;
             // This runs while Instance already holds syncRoot. Debug takes the same lock again on
             // the same thread, and C# lock is re-entrant, so this does not block.
-            this.Debug(debugMessage);
+            this.Debug("Starts logging: " + AppDomain.CurrentDomain.FriendlyName);
         }
 
         /// <summary>
